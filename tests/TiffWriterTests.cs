@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using BitMiracle.LibTiff.Classic;
-using TIFFLIB;
 using Xunit;
 
 namespace TIFFLIB.Tests
