@@ -22,7 +22,7 @@ namespace TIFFLIB
         {
             
             // FileMode.Create overwrites any existing file.
-            FileStream stream = new FileStream(dlgFileName, FileMode.Create);
+            using FileStream stream = new FileStream(dlgFileName, FileMode.Create);
             BinaryWriter w = new BinaryWriter(stream);
 
             byte[] bytes = new byte[2] { (byte)'I', (byte)'I' };

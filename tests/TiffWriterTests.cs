@@ -20,6 +20,15 @@ namespace TIFFLIB.Tests
             SaveAndCheck(1, 4, 3, 16, 3, Photometric.RGB);
         }
 
+        [Fact]
+        public void ReleasesFileWhenPixelBufferIsNull()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tif");
+            Assert.Throws<ArgumentNullException>(() => new TiffWriter().SaveAsTIFF(path, 0, 5, 3, 8, IntPtr.Zero));
+            using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+            File.Delete(path);
+        }
+
         // Saves an xs by ys image whose bytes all differ through TiffWriter, then reads it back with LibTiff.
         private static void SaveAndCheck(int bColor, int xs, int ys, Int16 nDataBits, int samples, Photometric photometric)
         {
