@@ -12,10 +12,10 @@ namespace TIFFLIB
     {
         private void WriteTag(BinaryWriter w, ushort usTagNum, ushort usDataType, int dwCount, int dwValue)
         {
-            w.Write((UInt16)usTagNum);
-            w.Write((UInt16)usDataType);
-            w.Write((Int32)dwCount);
-            w.Write((Int32)dwValue);
+            w.Write(usTagNum);
+            w.Write(usDataType);
+            w.Write(dwCount);
+            w.Write(dwValue);
         }
 
         public void SaveAsTIFF(string dlgFileName, int bColor, int xs, int ys, Int16 nDataBits, IntPtr pBuf)
@@ -162,9 +162,9 @@ namespace TIFFLIB
 	        // dwExtraBytes.
 	        if (bColor == 1)
 	        {
-		        w.Write((Int16)nDataBits);  
-		        w.Write((Int16)nDataBits);
-		        w.Write((Int16)nDataBits);
+		        w.Write(nDataBits);  
+		        w.Write(nDataBits);
+		        w.Write(nDataBits);
 	        }
 
 	        Int32 samplesPerPixel = 150;	// X and Y resolution -- points
@@ -185,7 +185,7 @@ namespace TIFFLIB
 		        dwStripOffsetsOffset2 += ys * 4 + ys * 4;	// skip the offset and byte count tables
 		        for (i = 0; i < ys; ++i)
 		        {
-			        w.Write((Int32)dwStripOffsetsOffset2);
+			        w.Write(dwStripOffsetsOffset2);
                     // Each row is xs * bytes per sample * 3. For example, xs = 100 at 8 bits gives
                     // 300 bytes.
                     dwStripOffsetsOffset2 += xs * (nDataBits / 8) * dwStripCount;	// where the strip is
@@ -193,7 +193,7 @@ namespace TIFFLIB
 
 		        for (i = 0; i < ys; ++i)
 		        {
-			        w.Write((Int32)(xs * (nDataBits / 8) * dwStripCount));	// how big the strip is
+			        w.Write(xs * (nDataBits / 8) * dwStripCount);	// how big the strip is
 		        }
 	        }
 	
@@ -201,8 +201,8 @@ namespace TIFFLIB
 	        byte[] data = new byte[xs * ys * (nDataBits / 8) * dwStripCount];
 	        // pBuf must hold at least this many bytes. nDataBits / 8 is integer division, so
 	        // depths below 8 give zero.
-	        Marshal.Copy(pBuf, data, 0, (int)(xs * ys * (nDataBits / 8) * dwStripCount));
-	        w.Write(data, 0, (int)totalValues);
+	        Marshal.Copy(pBuf, data, 0, xs * ys * (nDataBits / 8) * dwStripCount);
+	        w.Write(data, 0, totalValues);
 
 	        stream.Close();
             stream.Dispose();
