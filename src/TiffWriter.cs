@@ -203,9 +203,6 @@ namespace TIFFLIB
 	        // depths below 8 give zero.
 	        Marshal.Copy(pBuf, data, 0, xs * ys * (nDataBits / 8) * dwStripCount);
 	        w.Write(data, 0, totalValues);
-
-	        stream.Close();
-            stream.Dispose();
         }
       
     }
