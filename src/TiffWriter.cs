@@ -167,13 +167,13 @@ namespace TIFFLIB
 		        w.Write(nDataBits);
 	        }
 
-	        Int32 samplesPerPixel = 150;	// X and Y resolution -- points
-	        Int32 samplesPerSeg   = 1;
-	        w.Write(samplesPerPixel);       // Numerator
-	        w.Write(samplesPerSeg);			// Denominator
+	        Int32 resolutionNumerator = 150;	// X and Y resolution -- points
+	        Int32 resolutionDenominator = 1;
+	        w.Write(resolutionNumerator);       // Numerator
+	        w.Write(resolutionDenominator);			// Denominator
 
-	        w.Write(samplesPerPixel);
-	        w.Write(samplesPerSeg);
+	        w.Write(resolutionNumerator);
+	        w.Write(resolutionDenominator);
 
 	        // Variable Strip Locations and Sizes
 	        //
