@@ -48,9 +48,9 @@ namespace TIFFLIB
 	        // Room for the X and Y resolution RATIONALs, 8 bytes each, which precede the strip
 	        // tables.
 	        int dwExtraBytes2 = 16;
-	        int dwStripCount = 1;		// number of channels
+	        int dwSamplesPerPixel = 1;		// number of channels
 	        if (bColor == 1)
-		        dwStripCount = 3;
+		        dwSamplesPerPixel = 3;
 
 	        // 254 subfile type
 	        // 0 = FULLIMAGE, 1 = REDUCEDIMAGE 2 = PAGE
@@ -123,13 +123,13 @@ namespace TIFFLIB
 	        WriteTag(w, 274, 3, 1, 1);
 
 	        // 277 Samples per Pixel
-	        WriteTag(w, 277, 3, 1, dwStripCount);
+	        WriteTag(w, 277, 3, 1, dwSamplesPerPixel);
 
 	        // 278 Rows per strip
 	        WriteTag(w, 278, 3, 1, bColor == 1 ? 1 : ys);
 
 	        // 279 bytes per strip
-            int totalValues = xs*ys*(nDataBits/8)*dwStripCount;
+            int totalValues = xs*ys*(nDataBits/8)*dwSamplesPerPixel;
 	        int dwStripByteCountsOffset = dwStripOffsetsOffset + (ys * 4);
 
             if (bColor == 0)
@@ -188,20 +188,20 @@ namespace TIFFLIB
 			        w.Write(dwStripOffsetsOffset2);
                     // Each row is xs * bytes per sample * 3. For example, xs = 100 at 8 bits gives
                     // 300 bytes.
-                    dwStripOffsetsOffset2 += xs * (nDataBits / 8) * dwStripCount;	// where the strip is
+                    dwStripOffsetsOffset2 += xs * (nDataBits / 8) * dwSamplesPerPixel;	// where the strip is
 		        }
 
 		        for (i = 0; i < ys; ++i)
 		        {
-			        w.Write(xs * (nDataBits / 8) * dwStripCount);	// how big the strip is
+			        w.Write(xs * (nDataBits / 8) * dwSamplesPerPixel);	// how big the strip is
 		        }
 	        }
 	
 	        // Write Pixel Data
-	        byte[] data = new byte[xs * ys * (nDataBits / 8) * dwStripCount];
+	        byte[] data = new byte[xs * ys * (nDataBits / 8) * dwSamplesPerPixel];
 	        // pBuf must hold at least this many bytes. nDataBits / 8 is integer division, so
 	        // depths below 8 give zero.
-	        Marshal.Copy(pBuf, data, 0, xs * ys * (nDataBits / 8) * dwStripCount);
+	        Marshal.Copy(pBuf, data, 0, xs * ys * (nDataBits / 8) * dwSamplesPerPixel);
 	        w.Write(data, 0, totalValues);
         }
       
