@@ -47,7 +47,7 @@ namespace TIFFLIB
 	        int dwExtraBytes = 0;		// additional bytes assigned to tag 273
 	        // Room for the X and Y resolution RATIONALs, 8 bytes each, which precede the strip
 	        // tables.
-	        int dwExtraBytes2 = 16;
+	        int dwResolutionBytes = 16;
 	        int dwSamplesPerPixel = 1;		// number of channels
 	        if (bColor == 1)
 		        dwSamplesPerPixel = 3;
@@ -103,10 +103,10 @@ namespace TIFFLIB
 	        WriteTag(w, 266, 3, 1, 1);
 
 	        // 273 StripOffsets -- location of strips
-	        int dwStripOffsetsOffset = dataOffset + HEADER_SIZE + dwExtraBytes + dwExtraBytes2;
+	        int dwStripOffsetsOffset = dataOffset + HEADER_SIZE + dwExtraBytes + dwResolutionBytes;
 	        // For colour the offset table starts at 218 + 6 + 16 = 240, and the strip byte counts
 	        // follow it at 240 + 4*ys.
-	        int dwStripOffsetsOffset2 = dwStripOffsetsOffset;
+	        int dwStripOffset = dwStripOffsetsOffset;
 
             if (bColor == 0)
             {
@@ -116,7 +116,7 @@ namespace TIFFLIB
             {
 
                 // One strip per row, so the count is ys and the value points to the offset table.
-                WriteTag(w, 273, 4, ys, dwStripOffsetsOffset2);
+                WriteTag(w, 273, 4, ys, dwStripOffsetsOffset);
             }
 
 	        // 274 Orientation
@@ -182,13 +182,13 @@ namespace TIFFLIB
 		        int i;
 		        // Pixel data begins after both ys-entry tables. Example: ys = 100 gives 240 + 800
 		        // = 1040.
-		        dwStripOffsetsOffset2 += ys * 4 + ys * 4;	// skip the offset and byte count tables
+		        dwStripOffset += ys * 4 + ys * 4;	// skip the offset and byte count tables
 		        for (i = 0; i < ys; ++i)
 		        {
-			        w.Write(dwStripOffsetsOffset2);
+			        w.Write(dwStripOffset);
                     // Each row is xs * bytes per sample * 3. For example, xs = 100 at 8 bits gives
                     // 300 bytes.
-                    dwStripOffsetsOffset2 += xs * (nDataBits / 8) * dwSamplesPerPixel;	// where the strip is
+                    dwStripOffset += xs * (nDataBits / 8) * dwSamplesPerPixel;	// where the strip is
 		        }
 
 		        for (i = 0; i < ys; ++i)
